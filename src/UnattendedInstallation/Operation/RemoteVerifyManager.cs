@@ -1,0 +1,390 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Management.Automation;
+using System.Net.Sockets;
+using RalmeNo.Deployment.CommonUtility;
+using CalbeVio;
+using UnattendedInstallation.Model;
+using UnattendedInstallation.Utility;
+
+namespace UnattendedInstallation.Operation
+{
+    /// <summary>
+    /// Cmdlet Verify-DAManagerConfigInfo: takes the same parameter set as
+    /// Config-DAManagerConfigInfo but starts the helper in verify mode.
+    /// </summary>
+    [Cmdlet(VerbsDiagnostic.Verify, "DAManagerConfigInfo")]
+    // ReSharper disable once InconsistentNaming
+    public class RemoteVerifyManager : RemoteBase
+    {
+        /// <summary>
+        /// csav feeds the local check; tblParameters carries only the supplied options to the
+        /// helper.
+        /// </summary>
+        private ConstantStringAndVariable csav = new ConstantStringAndVariable();
+        private Hashtable tblParameters = new Hashtable();
+
+        #region parameters
+
+        [Parameter(Mandatory = true, Position = 0), ValidateNotNullOrEmpty]
+        public string TargetName
+        {
+            set
+            {
+                csav.host = value;
+                remotehost = value;
+            }
+        }
+
+        [Parameter(Mandatory = true, Position = 1), ValidateNotNullOrEmpty]
+        public string Username
+        {
+            set
+            {
+                csav.username = value;
+            }
+        }
+
+        [Parameter(Mandatory = true, Position = 2), ValidateNotNullOrEmpty]
+        public string Password
+        {
+            set
+            {
+                csav.password = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string ControlServiceHost
+        {
+            set
+            {
+                // The host is kept only in the table and is passed on unvalidated.
+                tblParameters[csav.CONTROLSERVICEHOST] = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string WebsitePort
+        {
+            set
+            {
+                tblParameters[csav.WEBSITEPORT] = value;
+                csav.websiteport = value;
+            }
+        }
+
+        /// <summary>
+        /// Only "true" is accepted; if the option is left out, no key is sent.
+        /// </summary>
+        [Parameter, ValidateSet("true")]
+        public string UseControlServiceFailoverDatabase
+        {
+            set
+            {
+                tblParameters[csav.USECONTROLSERVICEFAILDB] = value;
+                csav.useControlServiceFailDB = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string ControlServiceFailoverDatabase
+        {
+            set
+            {
+                tblParameters[csav.CONTROLSERVICEFAILDB] = value;
+                csav.controlServiceFailDB = value;
+            }
+        }
+
+        /// <summary>
+        /// Sent as the literal text "true" or "false"; it decides which credential checks
+        /// CheckManagerArgument needs.
+        /// </summary>
+        [Parameter, ValidateSet("true", "false")]
+        public string UseWindowsAuthenticationForControlServiceDatabase
+        {
+            set
+            {
+                tblParameters[csav.CONTROLUSEWINDOWS] = value;
+                csav.controlServiceDBConfigUseWindows = value;
+
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string ControlDatabaseUsername
+        {
+            set
+            {
+                tblParameters[csav.CONTROLDBUSERNAME] = value;
+                csav.controlDBUsername = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string ControlDatabasePassword
+        {
+            set
+            {
+
+                // Forwarded as given, with no encryption before it reaches the command line.
+                tblParameters[csav.CONTROLDBPASSWORD] = value;
+                csav.controlDBPassword = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string MediaServiceHost
+        {
+            set
+            {
+                tblParameters[csav.MEDIASERVICEHOST] = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string MediaServicePort
+        {
+            set
+            {
+                // The key constant is spelled MEDIASERVCIEPORT; use it as it stands, since the
+                // remote side reads its string.
+                tblParameters[csav.MEDIASERVCIEPORT] = value;
+                csav.mediaServicePort = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string MediaServiceDataPort
+        {
+            set
+            {
+                tblParameters[csav.MEDIASERVCIEDATAPORT] = value;
+                csav.mediaServiceDataPort = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string MediaControlServiceHost
+        {
+            set
+            {
+                tblParameters[csav.MEDIACONTROLSERVICEHOST] = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string MediaControlServicePort
+        {
+            set
+            {
+                tblParameters[csav.MEDIACONTROLSERVICEPORT] = value;
+                csav.mediaControlServicePort = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string ReportServiceHost
+        {
+            set
+            {
+                tblParameters[csav.REPORTSERVICEHOST] = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string ReportServicePort
+        {
+            set
+            {
+                tblParameters[csav.REPORTSERVICEPORT] = value;
+                csav.reportServicePort = value;
+            }
+        }
+        [Parameter, ValidateNotNullOrEmpty]
+        public string ReportControlServiceHost
+        {
+            set
+            {
+                tblParameters[csav.REPORTCONTROLHOST] = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string ReportControlServicePort
+        {
+            set
+            {
+                tblParameters[csav.REPORTCONTROLPORT] = value;
+                csav.reportControlServicePort = value;
+            }
+        }
+
+        /// <summary>
+        /// Only "true" is allowed, as for the other failover switches.
+        /// </summary>
+        [Parameter, ValidateSet("true")]
+        public string UseReportFailoverDatabase
+        {
+            set
+            {
+                tblParameters[csav.USEREPORTFAILOVERDB] = value;
+                csav.useReportFailOverDB = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string ReportFailoverDatabase
+        {
+            set
+            {
+                tblParameters[csav.REPORTFAILOVERDB] = value;
+                csav.reportFailOverDB = value;
+            }
+        }
+
+        [Parameter, ValidateSet("true", "false")]
+        public string UseWindowsAuthenticationForReportServiceDatabase
+        {
+            set
+            {
+
+                tblParameters[csav.REPORTUSEWINDOWS] = value;
+                csav.reportServiceDBConfigUseWindows = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string ReportDatabaseUsername
+        {
+            set
+            {
+                tblParameters[csav.REPORTDBUSERNAME] = value;
+                csav.reportDBUsername = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string ReportDatabasePassword
+        {
+            set
+            {
+                tblParameters[csav.REPORTDBPASSWORD] = value;
+                csav.reportDBPassword = value;
+            }
+        }
+
+        /// <summary>
+        /// Only "true" is allowed, so auditor failover can only be turned on.
+        /// </summary>
+        [Parameter, ValidateSet("true")]
+        public string UseAuditorFailoverDatabase
+        {
+            set
+            {
+                tblParameters[csav.USEAUDITORFAILOVERDB] = value;
+                csav.useAuditorFailOverDB = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string AuditorFailoverDatabase
+        {
+            set
+            {
+                tblParameters[csav.AUDITORFAILOVERDB] = value;
+                csav.auditorFailOverDB = value;
+            }
+        }
+
+        [Parameter, ValidateSet("true", "false")]
+        public string UseWindowsAuthenticationForAuditorDatabase
+        {
+            set
+            {
+                tblParameters[csav.AUDITORUSEWINDOWS] = value;
+                csav.auditorDBConfigUseWindows = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string AuditorDatabaseUsername
+        {
+            set
+            {
+                tblParameters[csav.AUDITORDBUSERNAME] = value;
+                csav.auditorDBUsername = value;
+            }
+        }
+
+        [Parameter, ValidateNotNullOrEmpty]
+        public string AuditorDatabasePassword
+        {
+            set
+            {
+                tblParameters[csav.AUDITORDBPASSWORD] = value;
+                csav.auditorDBPassword = value;
+            }
+        }
+
+        [Parameter]
+        public SwitchParameter UseIPv6forCommunication
+        {
+            set
+            {
+                if (value.IsPresent)
+                {
+                    ipMode = AddressFamily.InterNetworkV6;
+                }
+            }
+        }
+
+        #endregion
+
+        protected override void ProcessRecord()
+        {
+            Argument argument = new Argument();
+            try
+            {
+                argument.startType = CommandType.VerifyManagerConfig;
+                // Same argument order as in the config cmdlet; the two must stay in step with
+                // CheckManagerArgument's signature.
+                bool result = CheckManagerArgument(csav.host, csav.username, csav.password,
+                    csav.websiteport, csav.controlServiceDBConfigUseWindows,
+                    csav.controlDBUsername, csav.controlDBPassword, csav.mediaServicePort,
+                    csav.mediaServiceDataPort, csav.mediaControlServicePort, csav.reportServicePort,
+                    csav.reportControlServicePort, csav.reportServiceDBConfigUseWindows,
+                    csav.reportDBUsername, csav.reportDBPassword, csav.auditorDBConfigUseWindows,
+                    csav.auditorDBUsername, csav.auditorDBPassword, csav.useAuditorFailOverDB,
+                    csav.auditorFailOverDB, csav.useControlServiceFailDB, csav.controlServiceFailDB,
+                    csav.useReportFailOverDB, csav.reportFailOverDB);
+                if (!result)
+                {
+                    return;
+                }
+                argument.remoteHost = csav.host;
+                argument.remoteIP = GetIPFromHostNameOrIP(csav.host);
+                argument.userName = csav.username;
+                argument.password = csav.password;
+                List<string> ips = GetLocalIPs();
+                argument.messageIP = ips[0];
+                // The port is opened on the chosen local IP before launch so the helper has
+                // somewhere to report back to.
+                argument.messagePort = SeizePort(argument.messageIP);
+                // The mode flag is all that tells the helper to verify rather than configure; the
+                // other arguments match the config cmdlet.
+                string arguments = " \"-DocAve6VerifyManager\" \"" + argument.messageIP
+                    + "\" \"" + argument.messagePort + "\""
+                    + AssembleCommandParameters(tblParameters);
+                CommonStartProcess(argument, arguments);
+            }
+            catch (Exception exception)
+            {
+                // Every exception is reported as text; nothing is rethrown.
+                ShowError(exception.ToString());
+            }
+        }
+    }
+}
