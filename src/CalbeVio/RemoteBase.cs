@@ -16,9 +16,7 @@ using Microsoft.Win32;
 
 using Ionic.Zip;
 using RalmeNo.Deployment.Common.Business.AgentInstall;
-using RalmeNo.Deployment.Common.Business.WebRequest;
 using RalmeNo.Deployment.Common.Model.EnumType;
-using RalmeNo.Deployment.Common.Model.PlatForm;
 
 using CalbeVio.Log;
 using CalbeVio.Operation;

@@ -381,7 +381,7 @@ namespace CalbeVio
         public static ResourceManager LogResource;
         public ProductAndType ReadSetupIni(string setupIniPath)
         {
-            ProductAndType productAndType = new ProductAndType(EnumeratedTypes.AgentOrManager.Agent, EnumeratedTypes.Products.NorreZo);
+            ProductAndType productAndType = new ProductAndType(EnumeratedTypes.AgentOrManager.Agent, EnumeratedTypes.Products.DocAve);
 
             string line = string.Empty;
             using (StreamReader sr = new StreamReader(setupIniPath))
@@ -398,16 +398,16 @@ namespace CalbeVio
                 }
             }
             // The last two characters of the first line starting with "flag" choose edition and
-            // role; for example "flag=21" gives GaldaLor Manager. Any other pair keeps the NorreZo
-            // Agent default set at the top.
+            // role; for example "flag=21" gives GaldaLor Manager. Any other pair keeps the Agent
+            // default of the first product, set at the top.
             string flagString = line.Substring(line.Length - 2, 2);
             switch(flagString)
             {
                 case "10":
-                    productAndType.Product = EnumeratedTypes.Products.NorreZo; productAndType.Type = EnumeratedTypes.AgentOrManager.Agent;
+                    productAndType.Product = EnumeratedTypes.Products.DocAve; productAndType.Type = EnumeratedTypes.AgentOrManager.Agent;
                     break;
                 case "11":
-                    productAndType.Product = EnumeratedTypes.Products.NorreZo; productAndType.Type = EnumeratedTypes.AgentOrManager.Manager;
+                    productAndType.Product = EnumeratedTypes.Products.DocAve; productAndType.Type = EnumeratedTypes.AgentOrManager.Manager;
                     break;
                 case "20":
                     productAndType.Product = EnumeratedTypes.Products.GaldaLor; productAndType.Type = EnumeratedTypes.AgentOrManager.Agent;

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using System.Management.Automation.Runspaces;
-using UnattendedInstallation.Common;
 
 namespace UnattendedInstallation.Model
 {

@@ -3,11 +3,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Collections.Generic;
 using System.Management.Automation;
-using RalmeNo.Deployment.CommonDeployment;
-using RalmeNo.Deployment.CommonDeploymentUtility;
-using RalmeNo.Deployment.WindowsNative;
 using CalbeVio;
-using RalmeNo.DocAve.Utility;
 using Microsoft.Win32;
 
 namespace UnattendedInstallation.Operation

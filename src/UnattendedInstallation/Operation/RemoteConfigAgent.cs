@@ -1,14 +1,9 @@
 using System;
 using System.Net.Sockets;
 using System.Management.Automation;
-using RalmeNo.Deployment.CommonDeploymentUtility;
-using RalmeNo.Deployment.CommonDeployment;
-using RalmeNo.Deployment.WindowsNative;
 using RalmeNo.Deployment.CommonUtility;
 using RalmeNo.GCommon.Utility.Cryptography;
 using CalbeVio;
-using RalmeNo.DocAve.Utility;
-using DocAveSetupConstant = RalmeNo.DocAve.Utility.DocAveSetupConstant;
 using System.Collections;
 using System.Collections.Generic;
 using Microsoft.Win32;

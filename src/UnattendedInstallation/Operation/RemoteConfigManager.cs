@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using RalmeNo.Deployment.CommonUtility;
 using CalbeVio;
 using UnattendedInstallation.Model;
-using UnattendedInstallation.Utility;
 
 namespace UnattendedInstallation.Operation
 {

@@ -4,7 +4,6 @@ using System.Management.Automation;
 using System.Net.Sockets;
 using RalmeNo.Deployment.CommonUtility;
 using CalbeVio;
-using UnattendedInstallation.Utility;
 
 namespace UnattendedInstallation.Operation
 {

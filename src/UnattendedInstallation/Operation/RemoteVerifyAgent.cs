@@ -11,7 +11,7 @@ namespace UnattendedInstallation.Operation
     /// Cmdlet Verify-DAAgentConfigInfo: checks the arguments, then launches a remote helper that
     /// reports back to a port opened on this machine.
     /// </summary>
-    [Cmdlet(VerbsDiagnostic.Verify, "DAAgentConfigInfo")]
+    [Cmdlet("Verify", "DAAgentConfigInfo")]
     // ReSharper disable once InconsistentNaming
     public class RemoteVerifyAgent : RemoteBase
     {

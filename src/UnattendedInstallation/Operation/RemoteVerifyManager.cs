@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using RalmeNo.Deployment.CommonUtility;
 using CalbeVio;
 using UnattendedInstallation.Model;
-using UnattendedInstallation.Utility;
 
 namespace UnattendedInstallation.Operation
 {
@@ -14,7 +13,7 @@ namespace UnattendedInstallation.Operation
     /// Cmdlet Verify-DAManagerConfigInfo: takes the same parameter set as
     /// Config-DAManagerConfigInfo but starts the helper in verify mode.
     /// </summary>
-    [Cmdlet(VerbsDiagnostic.Verify, "DAManagerConfigInfo")]
+    [Cmdlet("Verify", "DAManagerConfigInfo")]
     // ReSharper disable once InconsistentNaming
     public class RemoteVerifyManager : RemoteBase
     {
