@@ -1709,7 +1709,7 @@ namespace CalbeVio
             }
             if (!TestConnection(host))
             {
-                ShowError(string.Format(RemoteCmdletBase.LogResource.GetString("Can_Not_Connect"), Host));
+                ShowError(string.Format(RemoteCmdletBase.LogResource.GetString("Can_Not_Connect"), host));
                 return false;
             }
             if (!string.IsNullOrEmpty(websiteport))
@@ -1889,7 +1889,7 @@ namespace CalbeVio
             }
             if (!TestConnection(Host))
             {
-                ShowError(RemoteCmdletBase.LogResource.GetString("Can_Not_Connect") + Host);
+                ShowError(string.Format(RemoteCmdletBase.LogResource.GetString("Can_Not_Connect"), Host));
                 return false;
             }
             return true;

@@ -136,7 +136,7 @@ namespace CalbeVio.Operation
         public bool WaitConnection(string remoteHost)
         {
             // Start a new thread to check whether the waiting is timeout.
-            Thread waitCloseThread = new Thread(delegate() { WaitCloseListener(listener, connectWaitTime); });
+            Thread waitCloseThread = new Thread(delegate() { WaitCloseListener(listener, connectWaitTime); }) { IsBackground = true };
             waitCloseThread.Start();
             try
             {
@@ -172,7 +172,7 @@ namespace CalbeVio.Operation
         public bool WaitConnection(Argument argument, string args)
         {
             // Start a new thread to check whether the waiting is timeout.
-            Thread waitCloseThread = new Thread(delegate() { WaitCloseListener(listener, connectWaitTime); });
+            Thread waitCloseThread = new Thread(delegate() { WaitCloseListener(listener, connectWaitTime); }) { IsBackground = true };
             waitCloseThread.Start();
             try
             {
