@@ -165,10 +165,15 @@ namespace WindowsTarget
         private uint CreateProcess(string commandLine)
         {
             commandLine = commandLine.Trim();
-            int end = commandLine.StartsWith("\"") ? commandLine.IndexOf('"', 1) + 1 : commandLine.IndexOf(".exe", StringComparison.OrdinalIgnoreCase) + 4;
-            if (end < 4 || end > commandLine.Length || (end < commandLine.Length && commandLine[end] != ' ' && commandLine[end] != '"'))
+            int exe = commandLine.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
+            int end = commandLine.IndexOf(' ') < 0 ? commandLine.Length : commandLine.IndexOf(' ');
+            if (commandLine.StartsWith("\"") && commandLine.IndexOf('"', 1) > 0)
             {
-                end = commandLine.IndexOf(' ') < 0 ? commandLine.Length : commandLine.IndexOf(' ');
+                end = commandLine.IndexOf('"', 1) + 1;
+            }
+            else if (exe > 0)
+            {
+                end = exe + 4;
             }
             string program = commandLine.Substring(0, end).Trim('"');
             string arguments = commandLine.Substring(end).Trim();
