@@ -1,7 +1,8 @@
 // Stand-in for the configuration tools installed on a Windows target (AgentToolConfiguration.exe,
 // ManagerToolConfiguration.exe, CommonDeploymentWindowsServerCore.exe). The product's settings
 // are key=value lines in config.txt in its installed location; the tool connects back to the
-// cmdlet's listener and sends what it did, then "Close connection.".
+// cmdlet's listener and sends what it did, then "Close connection.". A tool whose config.txt is
+// missing fails, and its connection closes without that message.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -84,18 +85,28 @@ namespace WindowsTarget
 
         public void Run()
         {
-            Dictionary<string, string> settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            if (File.Exists(settingsFile))
+            using (TcpClient client = new TcpClient(arguments[1], int.Parse(arguments[2])))
+            using (StreamWriter writer = new StreamWriter(client.GetStream()))
             {
-                foreach (string line in File.ReadAllLines(settingsFile).Where(line => line.Contains('=')))
+                foreach (string message in Messages())
                 {
-                    settings[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
+                    writer.WriteLine(message);
                 }
+                writer.WriteLine("Close connection.");
+            }
+        }
+
+        private List<string> Messages()
+        {
+            Dictionary<string, string> settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (string line in File.ReadAllLines(settingsFile).Where(line => line.Contains('=')))
+            {
+                settings[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
             }
             List<string> messages = new List<string>();
             if (mode == "get")
             {
-                messages.Add(string.Join(" ", (manager ? ManagerSettings : AgentSettings).Select(key => "#" + key + " " + Encode(key, Setting(settings, key)))));
+                messages.Add(string.Join(" ", (manager ? ManagerSettings : AgentSettings).Select(key => "#" + key + " " + Encode(Setting(settings, key)))));
             }
             for (int i = 3; mode != "get" && i < arguments.Count - 1; i++)
             {
@@ -129,15 +140,7 @@ namespace WindowsTarget
             {
                 File.WriteAllLines(settingsFile, settings.Select(setting => setting.Key + "=" + setting.Value));
             }
-            using (TcpClient client = new TcpClient(arguments[1], int.Parse(arguments[2])))
-            using (StreamWriter writer = new StreamWriter(client.GetStream()))
-            {
-                foreach (string message in messages)
-                {
-                    writer.WriteLine(message);
-                }
-                writer.WriteLine("Close connection.");
-            }
+            return messages;
         }
 
         private static string Setting(Dictionary<string, string> settings, string key)
@@ -147,16 +150,11 @@ namespace WindowsTarget
         }
 
         /// <summary>
-        /// A value as the listener reads it: an empty value as !!!%%% (an Install... flag as
-        /// false), spaces as ###&lt;&lt;&lt;.
+        /// A value as the listener reads it: an empty value as !!!%%%, spaces as ###&lt;&lt;&lt;.
         /// </summary>
-        private static string Encode(string key, string value)
+        private static string Encode(string value)
         {
-            if (value.Length == 0)
-            {
-                return key.StartsWith("Install") ? "false" : EmptyValue;
-            }
-            return value.Replace(" ", Space);
+            return value.Length == 0 ? EmptyValue : value.Replace(" ", Space);
         }
 
         /// <summary>

@@ -216,6 +216,10 @@ namespace WindowsTarget
                 {
                     tool.Run();
                 }
+                catch (Exception)
+                {
+                    // A tool that fails ends as a process does; the cmdlet sees only its connection.
+                }
                 finally
                 {
                     lock (running)

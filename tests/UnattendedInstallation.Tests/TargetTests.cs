@@ -120,6 +120,17 @@ namespace UnattendedInstallation.Tests
         }
 
         [Fact]
+        public void ToolThatClosesItsConnectionWithoutAWordIsReportedAtOnce()
+        {
+            // The agent's tool is there without its settings, so it fails once it has connected.
+            string target = Target("127.0.0.7", Framework + Uninstall + "SMSP7Agent]\nInstalledLocation=C:\\Program Files\\Agent\n");
+            Install(target, "Agent", "AgentToolConfiguration.exe", string.Empty);
+            File.Delete(Path.Combine(target, "C", "Program Files", "Agent", "config.txt"));
+            string output = Pwsh.Run("Get-DAAgentConfigInfo 127.0.0.7 d\\u p -ProductType GaldaLor", targets);
+            Assert.Matches(@"ERROR: 127\.0\.0\.7: Listening for the messages of 127\.0\.0\.1:\d+ failed: System\.IO\.EndOfStreamException", output);
+        }
+
+        [Fact]
         public void ServerCoreIsRefusedOnATargetThatDoesNotRunIt()
         {
             string output = Pwsh.Run("Get-DAAgentConfigInfo 127.0.0.2 d\\u p -ProductType GaldaLor -ServerCore true", targets);

@@ -49,9 +49,15 @@ namespace CalbeVio.Operation
             int port = 0;
 
             Mutex mutex = LockProcess();
-            port = GetPort();
-            CreateMessageListener(sendIp, ref port);
-            ReleaseLock(mutex);
+            try
+            {
+                port = GetPort();
+                CreateMessageListener(sendIp, ref port);
+            }
+            finally
+            {
+                ReleaseLock(mutex);
+            }
             return port;
         }
 
@@ -233,6 +239,8 @@ namespace CalbeVio.Operation
                 // Initialization variable
                 DateTime messageTime = DateTime.Now;
                 networkStream = client.GetStream();
+                // A peer that stays silent for the message wait time ends the read with an error.
+                networkStream.ReadTimeout = (int)messageWaitTime;
                 streamReader = new StreamReader(networkStream);
                 string revMessage = string.Empty;
 
@@ -241,6 +249,11 @@ namespace CalbeVio.Operation
                 {
                     // Try to read a messge
                     revMessage = streamReader.ReadLine();
+                    if (revMessage == null)
+                    {
+                        // The peer closed the connection without the close message.
+                        throw new EndOfStreamException();
+                    }
                     if (!string.IsNullOrEmpty(revMessage))
                     {
                         revMessage = revMessage.Trim();
@@ -308,6 +321,8 @@ namespace CalbeVio.Operation
                 // Initialization variable
                 DateTime messageTime = DateTime.Now;
                 networkStream = client.GetStream();
+                // A peer that stays silent for the message wait time ends the read with an error.
+                networkStream.ReadTimeout = (int)messageWaitTime;
                 streamReader = new StreamReader(networkStream);
                 string revMessage = string.Empty;
         
@@ -316,6 +331,11 @@ namespace CalbeVio.Operation
                 {
                     // Try to read a messge
                     revMessage = streamReader.ReadLine();
+                    if (revMessage == null)
+                    {
+                        // The peer closed the connection without the close message.
+                        throw new EndOfStreamException();
+                    }
                     if (!string.IsNullOrEmpty(revMessage))
                     {
                         revMessage = revMessage.Trim();
@@ -468,7 +488,7 @@ namespace CalbeVio.Operation
         private ManagerConfigurations FillManagerConfigurations(Hashtable tempht)
         {
             ManagerConfigurations mco = new ManagerConfigurations();
-            mco.InstallControlService = ChangeKeyNullNot(tempht["InstallControlService"].ToString());
+            mco.InstallControlService = ChangeKeyTrueFalse(tempht["InstallControlService"].ToString());
             string iCs = mco.InstallControlService;
             mco.mManagerInstallPath.ManagerConfigurationInstallPath = ChangeKeyNullNot(tempht["managerInstallPath"].ToString());
             mco.OptionalType = ChangeKeyNullNot(tempht["OptionalType"].ToString());
@@ -484,7 +504,7 @@ namespace CalbeVio.Operation
                 mco.mControlService.ControlServiceDatabaseName = ChangeKeyNullNot(tempht["ControlServiceDatabaseName"].ToString());
                 mco.mControlService.ControlFailoverDatabaseServer = ChangeKeyNullNot(tempht["ControlFailOverDBName"].ToString());
             }
-            mco.InstallMediaService = ChangeKeyNullNot(tempht["InstallMediaService"].ToString());
+            mco.InstallMediaService = ChangeKeyTrueFalse(tempht["InstallMediaService"].ToString());
             string iMs = mco.InstallMediaService;
             if (bool.Parse(iMs))
             {
@@ -494,7 +514,7 @@ namespace CalbeVio.Operation
                 mco.mMediaService.MediaControlServiceHost = ChangeKeyNullNot(tempht["MediaControlServiceHost"].ToString());
                 mco.mMediaService.MediaControlServicePort = ChangeKeyNullNot(tempht["MediaControlServicePort"].ToString());
             }
-            mco.InstallReportService = ChangeKeyNullNot(tempht["InstallReportService"].ToString());
+            mco.InstallReportService = ChangeKeyTrueFalse(tempht["InstallReportService"].ToString());
             string iRs = mco.InstallReportService;
             if (bool.Parse(iRs))
             {
