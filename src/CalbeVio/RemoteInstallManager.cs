@@ -68,7 +68,8 @@ namespace CalbeVio
 
         /// <summary>
         /// The first failing check reports its message and returns false. Strings are passed by
-        /// value, so reassigning these parameters changes only the local copies, not the fields.
+        /// value, so reassigning these parameters changes only the local copies, not the fields;
+        /// the stripped package path is copied back to its field.
         /// </summary>
         private bool CheckArgument(string Host, string UserName, string PassWord, string PackagePath, string AnswerFilePath, string RemoteTempPath)
         {
@@ -95,6 +96,7 @@ namespace CalbeVio
             {
                 PackagePath = PackagePath.Substring(0, PackagePath.Length - 1);      //去packagePath后面的\
             }
+            packagePath = PackagePath;
             if (!System.IO.File.Exists(PackagePath + "\\Data.cab"))
             {
                 ShowError(string.Format(LogResource.GetString("DataCab_Not_Found"), PackagePath));

@@ -31,6 +31,21 @@ namespace UnattendedInstallation.Tests
         }
 
         [Fact]
+        public void InstallManagerReadsTheSetupIniOfAQuotedPackageFolder()
+        {
+            // The cmdlets join Windows paths: the package's files are "<package>\<name>".
+            string package = Path.Combine(folder, "package");
+            foreach (string name in new[] { "Data.cab", "DocAve.dat" })
+            {
+                File.WriteAllText(package + "\\" + name, string.Empty);
+            }
+            File.WriteAllText(package + "\\setup.ini", "flag=21\n");
+            string answerFile = Path.Combine(folder, "missing.xml");
+            string output = Pwsh.Run("Install-DAManager 127.0.0.2 d\\u p " + Pwsh.Quote("\"" + package + "\"") + " " + Pwsh.Quote(answerFile) + " 'C:\\Temp' -ProductType GaldaLor");
+            Assert.Contains("ERROR: 127.0.0.2: The answer file " + answerFile + " can not be found.", output);
+        }
+
+        [Fact]
         public void CheckAgentEnvironmentRefusesAMissingCheckFile()
         {
             string checkFile = Path.Combine(folder, "check.dat");
