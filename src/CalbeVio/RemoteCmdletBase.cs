@@ -61,11 +61,12 @@ namespace CalbeVio
                 try
                 {
                     // A path that is not an existing folder is treated as a file path, so its
-                    // parent folder is created first; after that CreateLogFile's folder check only
-                    // fails if creation did not take effect.
+                    // parent folder is created first (a bare file name's is the current folder);
+                    // after that CreateLogFile's folder check only fails if creation did not take
+                    // effect.
                     if (!Directory.Exists(logpath))
                     {
-                        string dirPath = System.IO.Path.GetDirectoryName(logpath);
+                        string dirPath = System.IO.Path.GetDirectoryName(Path.GetFullPath(logpath));
                         Directory.CreateDirectory(dirPath);
                     }
 
@@ -190,7 +191,7 @@ namespace CalbeVio
 
         private string CreateLogFile(string logpath)
         {
-            string parentPath = Path.GetDirectoryName(logpath);
+            string parentPath = Path.GetDirectoryName(Path.GetFullPath(logpath));
             if (!Directory.Exists(parentPath))
             {
                 throw new Exception("Created log file failed. Please make sure the folder for the log file exists.");
@@ -221,11 +222,10 @@ namespace CalbeVio
         protected string ChangeSameFilename(string filename, string addstring)
         {
             FileInfo fi = new FileInfo(filename);
-            // The text is split at the last dot of the full path, so "C:\a\run.log" with "x"
-            // becomes "C:\a\run_x.log"; a path with no dot makes LastIndexOf return -1 and
-            // Substring throw.
-            string filefath = fi.FullName.Substring(0, fi.FullName.LastIndexOf('.'));
-            filename = filefath + "_" + addstring + fi.FullName.Substring(fi.FullName.LastIndexOf('.'));
+            // The text is added before the file name's extension, so "C:\a\run.log" with "x"
+            // becomes "C:\a\run_x.log", and "C:\a.b\run" becomes "C:\a.b\run_x".
+            string filefath = fi.FullName.Substring(0, fi.FullName.Length - fi.Extension.Length);
+            filename = filefath + "_" + addstring + fi.Extension;
             return filename;
         }
 
@@ -247,9 +247,9 @@ namespace CalbeVio
 
         protected string GetPassPhrase()
         {
-            // Unlike GetPassword, the pass phrase is read as plain, echoed text.
+            // Like GetPassword, the pass phrase is read without echo.
             Host.UI.Write("Supply values for the following parameters:\nPassPhrase: ");
-            string buff = Host.UI.ReadLine();
+            string buff = Convert2String(Host.UI.ReadLineAsSecureString());
 
             Host.UI.WriteLine();
             return buff;
@@ -317,22 +317,29 @@ namespace CalbeVio
             }
             catch (Exception e)
             {
-                // A failure while logging or writing the error calls this method again with the
-                // exception text, so a failure that keeps recurring recurses until the stack
-                // overflows.
-                ShowError(e.ToString());
+                // A failure while logging or writing the error is shown once as an error of its
+                // own; a failure while showing that one goes to the caller.
+                if (isShowingError)
+                {
+                    throw;
+                }
+                isShowingError = true;
+                try
+                {
+                    ShowError(e.ToString());
+                }
+                finally
+                {
+                    isShowingError = false;
+                }
             }
         }
+        private bool isShowingError = false;
 
         public void ShowError(string message, Exception ex)
         {
-            if (!isRemoteMessage)
-            {
-                message = remotehost + ": " + message;
-            }
-            // The exception is added to the text here, and the host prefix is added only once
-            // because the call below sees the prefix already applied... unless isRemoteMessage is
-            // false, in which case ShowError adds remotehost a second time.
+            // The exception is added to the text here; the call below adds the host prefix where
+            // the message needs it.
             message += " " + ex;
             ShowError(message);
         }
@@ -386,8 +393,7 @@ namespace CalbeVio
             string line = string.Empty;
             using (StreamReader sr = new StreamReader(setupIniPath))
             {
-                // The loop stops at the first "flag" line or at end of file; at end of file line
-                // is null, so the Substring below throws NullReferenceException.
+                // The loop stops at the first "flag" line or at end of file, where line is null.
                 while (line != null)
                 {
                     line = sr.ReadLine();
@@ -398,9 +404,9 @@ namespace CalbeVio
                 }
             }
             // The last two characters of the first line starting with "flag" choose edition and
-            // role; for example "flag=21" gives GaldaLor Manager. Any other pair keeps the Agent
-            // default of the first product, set at the top.
-            string flagString = line.Substring(line.Length - 2, 2);
+            // role; for example "flag=21" gives GaldaLor Manager. Any other pair, or no flag line,
+            // keeps the Agent default of the first product, set at the top.
+            string flagString = line == null ? string.Empty : line.Substring(line.Length - 2, 2);
             switch(flagString)
             {
                 case "10":

@@ -93,9 +93,10 @@ namespace CalbeVio
 
         private void ExtractOneFile(ZipEntry file, string TargetFolder)
         {
-            // Retries an entry until it extracts, logging every failure, so an entry that always
-            // fails keeps this loop running. OverwriteSilently replaces files left by an earlier
-            // run.
+            // Tries an entry up to tryTimes times, logging every failure, and then passes over
+            // it. OverwriteSilently replaces files left by an earlier run.
+            int tryTimes = 10;
+            int j = 0;
             while (true)
             {
                 try
@@ -109,7 +110,10 @@ namespace CalbeVio
                 catch (Exception ex)
                 {
                     mLogger.Error(ex.ToString());
-                    continue;
+                    if (++j < tryTimes)
+                    {
+                        continue;
+                    }
                 }
                 break;
             }

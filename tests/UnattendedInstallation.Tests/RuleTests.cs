@@ -58,12 +58,12 @@ namespace UnattendedInstallation.Tests
         }
 
         [Fact]
-        public void UnzipFilesExtractsAZipAndPassesOverAMissingOne()
+        public void UnzipFilesExtractsAZipAndPassesOverAMissingOneAndACorruptEntry()
         {
             string archive = Path.Combine(folder, "package.dat");
             using (ZipArchive zip = ZipFile.Open(archive, ZipArchiveMode.Create))
             {
-                using (StreamWriter writer = new StreamWriter(zip.CreateEntry("setup.ini").Open()))
+                using (StreamWriter writer = new StreamWriter(zip.CreateEntry("setup.ini", CompressionLevel.NoCompression).Open()))
                 {
                     writer.Write("flag=20");
                 }
@@ -72,27 +72,37 @@ namespace UnattendedInstallation.Tests
                     writer.Write("tool");
                 }
             }
+            // A copy whose stored setup.ini no longer matches its checksum: it never extracts.
+            string corrupt = Path.Combine(folder, "corrupt.dat");
+            byte[] bytes = File.ReadAllBytes(archive);
+            bytes[bytes.AsSpan().IndexOf("flag=20"u8) + 5] = (byte)'9';
+            File.WriteAllBytes(corrupt, bytes);
             string target = Path.Combine(folder, "unzipped");
+            string corruptTarget = Path.Combine(folder, "corrupt");
             string missingTarget = Path.Combine(folder, "none");
             string output = Pwsh.Run("$unzip = New-Object CalbeVio.UnzippingD6AgentDataCab\n"
                 + "$unzip.UnzipFiles(" + Pwsh.Quote(archive) + ", " + Pwsh.Quote(target) + ")\n"
+                + "$unzip.UnzipFiles(" + Pwsh.Quote(corrupt) + ", " + Pwsh.Quote(corruptTarget) + ")\n"
                 + "$unzip.UnzipFiles(" + Pwsh.Quote(Path.Combine(folder, "missing.dat")) + ", " + Pwsh.Quote(missingTarget) + ")");
             Assert.DoesNotContain("ERROR", output);
             Assert.Equal("flag=20", File.ReadAllText(Path.Combine(target, "setup.ini")));
             Assert.Equal("tool", File.ReadAllText(Path.Combine(target, "Tools", "tool.txt")));
+            Assert.Equal("tool", File.ReadAllText(Path.Combine(corruptTarget, "Tools", "tool.txt")));
             Assert.False(Directory.Exists(missingTarget));
         }
 
         /// <summary>
         /// A new file is used as given, an existing one is kept and the log goes to a name with
-        /// the target added, and a folder gets a name made of the command and the time.
+        /// the target added, a folder gets a name made of the command and the time, and a bare
+        /// file name is a file in the current folder.
         /// </summary>
         [Fact]
         public void LogFileIsNamedAfterWhatThePathHolds()
         {
             string log = Path.Combine(folder, "logs", "run.log");
             string refusal = "Get-DAAgentConfigInfo -TargetName 127.0.0.2 -Username admin -Password p -ProductType GaldaLor -Log ";
-            string output = Pwsh.Run(refusal + Pwsh.Quote(log) + "\n" + refusal + Pwsh.Quote(log) + "\n" + refusal + Pwsh.Quote(folder + "/"));
+            string output = Pwsh.Run(refusal + Pwsh.Quote(log) + "\n" + refusal + Pwsh.Quote(log) + "\n" + refusal + Pwsh.Quote(folder + "/")
+                + "\n[Environment]::CurrentDirectory = " + Pwsh.Quote(folder) + "\n" + refusal + "bare.log");
             string renamed = Path.Combine(folder, "logs", "run_127.0.0.2.log");
             Assert.Contains("The log file is : " + log, output);
             Assert.Contains("The log file is : " + renamed, output);
@@ -102,6 +112,7 @@ namespace UnattendedInstallation.Tests
             string generated = Assert.Single(Directory.GetFiles(folder, "Get-DAAgentConfigInfo_*.log"));
             Assert.Matches(@"Get-DAAgentConfigInfo_\d{8}_\d{6}\.log$", generated);
             Assert.Contains("The log file is : " + generated, output);
+            Assert.Single(File.ReadAllLines(Path.Combine(folder, "bare.log")), line => line.EndsWith(message));
         }
     }
 }
