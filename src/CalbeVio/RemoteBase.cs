@@ -71,6 +71,8 @@ namespace CalbeVio
                 ShowInfo(RemoteCmdletBase.LogResource.GetString("Start_Copy_File"));
                 if (!CopyFiles(argument, netShareName))
                 {
+                    StartProcessRemote(scope, string.Format("cmd /CRd/s/q \"{0}\"", temppath));
+                    RemoveNetShare(scope, netShareName);
                     return;
                 }
                 ShowInfo(RemoteCmdletBase.LogResource.GetString("Start_Unzip_File"));
@@ -92,6 +94,7 @@ namespace CalbeVio
                 ShowInfo(RemoteCmdletBase.LogResource.GetString("Remove_Check_Files"));
                 StartProcessRemote(scope, string.Format("cmd /CRd/s/q \"{0}\"", temppath));
                 ShowInfo(RemoteCmdletBase.LogResource.GetString("Removing_NetShare"));
+                RemoveNetShare(scope, netShareName);
                 ShowInfo(RemoteCmdletBase.LogResource.GetString("Check_Environment_Finish"));
                 
             }
@@ -264,6 +267,8 @@ namespace CalbeVio
                 ShowInfo(RemoteCmdletBase.LogResource.GetString("Start_Copy_File"));
                 if (!CopyFiles(argument, netShareName))
                 {
+                    StartProcessRemote(scope, string.Format("cmd /CRd/s/q \"{0}\"", tempPath));
+                    RemoveNetShare(scope, netShareName);
                     return;
                 }
                 ShowInfo(RemoteCmdletBase.LogResource.GetString("Unzip_Files"));
@@ -1022,7 +1027,7 @@ namespace CalbeVio
                 {
                     exeName = ServerCoreExeName;
                 }
-                if (CheckIfInstallationProcessIsExistRemote(scope, "AgentToolConfiguration.exe"))
+                if (CheckIfInstallationProcessIsExistRemote(scope, exeName))
                 {
                     ShowError(RemoteCmdletBase.LogResource.GetString("Process_has_been_Exist"));
                     return;
@@ -1083,7 +1088,7 @@ namespace CalbeVio
                 {
                     exeName = ServerCoreExeName;
                 }
-                if (CheckIfInstallationProcessIsExistLocal("AgentToolConfiguration"))
+                if (CheckIfInstallationProcessIsExistLocal(Path.GetFileNameWithoutExtension(exeName)))
                 {
                     ShowError(RemoteCmdletBase.LogResource.GetString("Process_has_been_Exist"));
                     return;
@@ -1381,12 +1386,15 @@ namespace CalbeVio
                 ShowInfo(RemoteCmdletBase.LogResource.GetString("Start_Copy_File"));
                 if (!CopyFiles(argument, netShareName))
                 {
+                    StartProcessRemote(scope, string.Format("cmd /CRd/s/q \"{0}\"", temppath));
+                    RemoveNetShare(scope, netShareName);
                     return;
                 }
                 ShowInfo(RemoteCmdletBase.LogResource.GetString("Unzip_Files"));
                 UnzipDocAveDat(remotePath, remotePath);
 
                 ListenedWithSeveralIPs(scope,argument, localIps, temppath, answerFileName);
+                WaitingForProcessEndedRemote(scope, exeName);
                 ShowInfo(RemoteCmdletBase.LogResource.GetString("Remove_Installation_Files"));
                 StartProcessRemote(scope, string.Format("cmd /CRd/s/q \"{0}\"", temppath));
                 ShowInfo(RemoteCmdletBase.LogResource.GetString("Removing_NetShare"));

@@ -54,6 +54,7 @@ namespace CalbeVio.Log
             mEventType = string.Empty;
             mLogDir = string.Empty;
             mJobid = string.Empty;
+            mLogEntityCache = new Dictionary<string, LogEntity>();
         }
 
         public static void AppendStringOnEventLogSourceName(string appendString)
@@ -135,7 +136,7 @@ namespace CalbeVio.Log
             try
             {
                 Assembly ass = Assembly.GetAssembly(type);
-                fileVersion = FileVersionInfo.GetVersionInfo(Assembly.GetCallingAssembly().Location).FileVersion;
+                fileVersion = FileVersionInfo.GetVersionInfo(ass.Location).FileVersion;
             }
             catch
             {
