@@ -153,7 +153,7 @@ namespace CalbeVio
                 ShowError(string.Format(LogResource.GetString("Path_Format_Correct"), remoteTempPath));
                 return false;
             }
-            CheckAndChangeRemoteTempPaht();
+            CheckAndChangeRemoteTempPath();
             return true;
         }
 
@@ -161,7 +161,7 @@ namespace CalbeVio
         /// Strips trailing backslashes but never below three characters, so "D:\Temp\\" becomes
         /// "D:\Temp" while "C:\\" stops at the drive root "C:\".
         /// </summary>
-        private void CheckAndChangeRemoteTempPaht()
+        private void CheckAndChangeRemoteTempPath()
         {
             while (remoteTempPath.EndsWith("\\", StringComparison.OrdinalIgnoreCase))
             {

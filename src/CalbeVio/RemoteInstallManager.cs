@@ -151,7 +151,7 @@ namespace CalbeVio
                 ShowError(string.Format(LogResource.GetString("Path_Format_Correct"), RemoteTempPath));
                 return false;
             }
-            CheckAndChangeRemoteTempPaht();
+            CheckAndChangeRemoteTempPath();
             return true;
         }
 
@@ -159,7 +159,7 @@ namespace CalbeVio
         /// Removes trailing backslashes from the field but keeps at least three characters, so
         /// "E:\Stage\\" becomes "E:\Stage" and a drive root like "C:\" survives.
         /// </summary>
-        private void CheckAndChangeRemoteTempPaht()
+        private void CheckAndChangeRemoteTempPath()
         {
             while (remoteTempPath.EndsWith("\\", StringComparison.OrdinalIgnoreCase))
             {

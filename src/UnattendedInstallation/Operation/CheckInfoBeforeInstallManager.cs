@@ -153,7 +153,7 @@ namespace UnattendedInstallation.Operation
                 return false;
             }
 
-            CheckAndChangeRemoteTempPaht();
+            CheckAndChangeRemoteTempPath();
 
             return true;
         }
@@ -162,7 +162,7 @@ namespace UnattendedInstallation.Operation
         /// Removes trailing backslashes down to a minimum of 3 characters, so "E:\Work\" becomes
         /// "E:\Work" and "E:\" is kept.
         /// </summary>
-        private void CheckAndChangeRemoteTempPaht()
+        private void CheckAndChangeRemoteTempPath()
         {
             while (remoteTempPath.EndsWith("\\", StringComparison.OrdinalIgnoreCase))
             {
