@@ -47,12 +47,8 @@ namespace UnattendedInstallation.Model
         public string CONTROLDBUSERNAME = "ControlDBUsername";
         public string CONTROLDBPASSWORD = "ControlDBPassword";
         public string MEDIASERVICEHOST = "MediaServiceAddress";
-        /// <summary>
-        /// The field name is misspelled but the key text is correct. Renaming the field affects
-        /// only its callers, not the answer file.
-        /// </summary>
-        public string MEDIASERVCIEPORT = "MediaServicePort";
-        public string MEDIASERVCIEDATAPORT = "MediaServiceDataPort";
+        public string MEDIASERVICEPORT = "MediaServicePort";
+        public string MEDIASERVICEDATAPORT = "MediaServiceDataPort";
         public string MEDIACONTROLSERVICEHOST = "MediaControlServiceAddress";
         public string MEDIACONTROLSERVICEPORT = "MediaControlServicePort";
         public string REPORTSERVICEHOST = "ReportServiceAddress";

@@ -151,9 +151,7 @@ namespace UnattendedInstallation.Operation
         {
             set
             {
-                // The key constant is spelled MEDIASERVCIEPORT; use it as it stands, since the
-                // helper reads whatever string it holds.
-                tblParameters[csav.MEDIASERVCIEPORT] = value;
+                tblParameters[csav.MEDIASERVICEPORT] = value;
                 csav.mediaServicePort = value;
             }
         }
@@ -182,7 +180,7 @@ namespace UnattendedInstallation.Operation
         {
             set
             {
-                tblParameters[csav.MEDIASERVCIEDATAPORT] = value;
+                tblParameters[csav.MEDIASERVICEDATAPORT] = value;
                 csav.mediaServiceDataPort = value;
             }
         }

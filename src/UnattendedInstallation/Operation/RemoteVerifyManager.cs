@@ -148,9 +148,7 @@ namespace UnattendedInstallation.Operation
         {
             set
             {
-                // The key constant is spelled MEDIASERVCIEPORT; use it as it stands, since the
-                // remote side reads its string.
-                tblParameters[csav.MEDIASERVCIEPORT] = value;
+                tblParameters[csav.MEDIASERVICEPORT] = value;
                 csav.mediaServicePort = value;
             }
         }
@@ -160,7 +158,7 @@ namespace UnattendedInstallation.Operation
         {
             set
             {
-                tblParameters[csav.MEDIASERVCIEDATAPORT] = value;
+                tblParameters[csav.MEDIASERVICEDATAPORT] = value;
                 csav.mediaServiceDataPort = value;
             }
         }
