@@ -366,7 +366,7 @@ namespace CalbeVio
                 {
                     registryPath = ManagerRegistryPath;
                 }
-                if (CheckIfHasAgentorManagerRemote(registryPath, AgentAndManagerRegistryKeyName))
+                if (CheckIfHasAgentorManagerLocal(registryPath, AgentAndManagerRegistryKeyName))
                 {
                     ShowError(string.Format(RemoteCmdletBase.LogResource.GetString("Manager_Has_Installed"), argument.remoteHost));
                     return;
@@ -551,7 +551,7 @@ namespace CalbeVio
             return false;
         }
 
-        private bool CheckIfHasAgentorManagerRemote(string path, string keyname)
+        private bool CheckIfHasAgentorManagerLocal(string path, string keyname)
         {
             RegistryKey regRoot = Registry.LocalMachine;
             RegistryKey subregRoot = regRoot.OpenSubKey(path);
@@ -1231,7 +1231,7 @@ namespace CalbeVio
                 {
                     registryPath = AgentRegistryPath;
                 }
-                if (CheckIfHasAgentorManagerRemote(registryPath, AgentAndManagerRegistryKeyName))
+                if (CheckIfHasAgentorManagerLocal(registryPath, AgentAndManagerRegistryKeyName))
                 {
                     ShowError(string.Format(RemoteCmdletBase.LogResource.GetString("Agent_Has_Installed"), argument.remoteHost));
                     return;
