@@ -1185,10 +1185,9 @@ namespace CalbeVio
             ManagementClass managementClass = new ManagementClass();
             managementClass.Scope = scope;
             managementClass.Path = new ManagementPath("Win32_Process");
-            ManagementClass processClass = managementClass;
-            ManagementBaseObject inParams = processClass.GetMethodParameters("Create");
+            ManagementBaseObject inParams = managementClass.GetMethodParameters("Create");
             inParams["CommandLine"] = commandLine;
-            ManagementBaseObject outParams = processClass.InvokeMethod("Create", inParams, null);
+            ManagementBaseObject outParams = managementClass.InvokeMethod("Create", inParams, null);
             if (outParams != null)
             {
                 switch (outParams.Properties["ReturnValue"].Value.ToString())
