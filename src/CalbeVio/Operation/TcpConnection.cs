@@ -489,10 +489,9 @@ namespace CalbeVio.Operation
         {
             ManagerConfigurations mco = new ManagerConfigurations();
             mco.InstallControlService = ChangeKeyTrueFalse(tempht["InstallControlService"].ToString());
-            string iCs = mco.InstallControlService;
             mco.mManagerInstallPath.ManagerConfigurationInstallPath = ChangeKeyNullNot(tempht["managerInstallPath"].ToString());
             mco.OptionalType = ChangeKeyNullNot(tempht["OptionalType"].ToString());
-            if (bool.Parse(iCs))
+            if (bool.Parse(mco.InstallControlService))
             {
                 mco.mControlService.AppPoolName = ChangeKeyNullNot(tempht["AppPoolName"].ToString());
                 mco.mControlService.AppPoolUserName = ChangeKeyNullNot(tempht["AppPoolUserName"].ToString());
@@ -505,8 +504,7 @@ namespace CalbeVio.Operation
                 mco.mControlService.ControlFailoverDatabaseServer = ChangeKeyNullNot(tempht["ControlFailOverDBName"].ToString());
             }
             mco.InstallMediaService = ChangeKeyTrueFalse(tempht["InstallMediaService"].ToString());
-            string iMs = mco.InstallMediaService;
-            if (bool.Parse(iMs))
+            if (bool.Parse(mco.InstallMediaService))
             {
                 mco.mMediaService.MediaServiceHost = ChangeKeyNullNot(tempht["MediaServiceHost"].ToString());
                 mco.mMediaService.MediaServicePort = ChangeKeyNullNot(tempht["MediaServicePort"].ToString());
@@ -515,8 +513,7 @@ namespace CalbeVio.Operation
                 mco.mMediaService.MediaControlServicePort = ChangeKeyNullNot(tempht["MediaControlServicePort"].ToString());
             }
             mco.InstallReportService = ChangeKeyTrueFalse(tempht["InstallReportService"].ToString());
-            string iRs = mco.InstallReportService;
-            if (bool.Parse(iRs))
+            if (bool.Parse(mco.InstallReportService))
             {
                 mco.mReportService.ReportServiceHost = ChangeKeyNullNot(tempht["ReportServiceHost"].ToString());
                 mco.mReportService.ReportServicePort = ChangeKeyNullNot(tempht["ReportServicePort"].ToString());
