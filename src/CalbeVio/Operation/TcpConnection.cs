@@ -353,13 +353,13 @@ namespace CalbeVio.Operation
                             if (agentOrManager.Contains("Agent"))
                             {
                                 Hashtable agentTemp = ConvertAgentArgsToHashtable(argsTemp);
-                                AgentConfigurations agnetconfigurationsTemp = FillAgentConfigurations(agentTemp);
+                                AgentConfigurations agentconfigurationsTemp = FillAgentConfigurations(agentTemp);
                                 if (!string.IsNullOrEmpty(argument.answerFilePath))
                                 {
                                     try
                                     {
                                         CreateAnswerFileXml answerSaveFile = new CreateAnswerFileXml();
-                                        answerSaveFile.SaveAnswerFileIfo(argument.answerFilePath, agnetconfigurationsTemp);
+                                        answerSaveFile.SaveAnswerFileIfo(argument.answerFilePath, agentconfigurationsTemp);
                                         ShowInfo(LogResource.GetString("Create_AnswerFile_Successed"));
                                     }
                                     catch (Exception e)
@@ -370,7 +370,7 @@ namespace CalbeVio.Operation
                                 else
                                 {
                                     ShowInfo(LogResource.GetString("Config_Info_List"));
-                                    WriteObject(agnetconfigurationsTemp);
+                                    WriteObject(agentconfigurationsTemp);
                                 }
                             }
                             else if (agentOrManager.Contains("Manager"))
