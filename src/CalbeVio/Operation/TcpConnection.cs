@@ -359,7 +359,7 @@ namespace CalbeVio.Operation
                                     try
                                     {
                                         CreateAnswerFileXml answerSaveFile = new CreateAnswerFileXml();
-                                        answerSaveFile.SaveAnswerFileIfo(argument.answerFilePath, agentconfigurationsTemp);
+                                        answerSaveFile.SaveAnswerFileInfo(argument.answerFilePath, agentconfigurationsTemp);
                                         ShowInfo(LogResource.GetString("Create_AnswerFile_Successed"));
                                     }
                                     catch (Exception e)

@@ -17,7 +17,7 @@ namespace UnattendedInstallation.Handler
         /// agent port come from aConfig. Every credential, certificate and user field is written
         /// empty, so the file always carries these elements, never omits them.
         /// </summary>
-        public void SaveAnswerFileIfo(string fileNamePath, AgentConfigurations aConfig)
+        public void SaveAnswerFileInfo(string fileNamePath, AgentConfigurations aConfig)
         {
             Unattended unattended = new Unattended();
             unattended.SetupData = new SetupDataClass();
@@ -85,7 +85,7 @@ namespace UnattendedInstallation.Handler
             #endregion
 
 
-            CreatAnswerFile(unattended, fileNamePath);
+            CreateAnswerFile(unattended, fileNamePath);
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace UnattendedInstallation.Handler
             #endregion
 
 
-            CreatAnswerFile(mUnattended, fileNamePath);
+            CreateAnswerFile(mUnattended, fileNamePath);
         }
 
         /// <summary>
@@ -387,7 +387,7 @@ namespace UnattendedInstallation.Handler
             #endregion
 
 
-            CreatAnswerFile(mUnattended, fileNamePath);
+            CreateAnswerFile(mUnattended, fileNamePath);
         }
 
         /// <summary>
@@ -395,23 +395,23 @@ namespace UnattendedInstallation.Handler
         /// runtime type. Anything that is not an Unattended is serialized as a ManagerUnattended,
         /// so passing any other type makes Serialize throw InvalidOperationException.
         /// </summary>
-        private void CreatAnswerFile(object answerfile, string fileNamePath)
+        private void CreateAnswerFile(object answerfile, string fileNamePath)
         {
-            System.Xml.Serialization.XmlSerializer serializertest;
+            System.Xml.Serialization.XmlSerializer serializer;
             if (answerfile is Unattended)
             {
-                serializertest = new System.Xml.Serialization.XmlSerializer(typeof(Unattended));
+                serializer = new System.Xml.Serialization.XmlSerializer(typeof(Unattended));
             }
             else
             {
-                serializertest = new System.Xml.Serialization.XmlSerializer(typeof(ManagerUnattended));
+                serializer = new System.Xml.Serialization.XmlSerializer(typeof(ManagerUnattended));
             }
             // FileMode.Create replaces any existing file, truncating it to zero length first.
             // FileShare.Read lets other processes read the file while it is being written, but not
             // write to it. A missing directory or denied access throws here, before serialization
             // starts.
             Stream st = new FileStream(fileNamePath, FileMode.Create, FileAccess.Write, FileShare.Read);
-            serializertest.Serialize(st, answerfile);
+            serializer.Serialize(st, answerfile);
             // Closing flushes the buffered XML to disk. If Serialize throws, this line is not
             // reached and the stream is left open until it is finalized.
             st.Close();
