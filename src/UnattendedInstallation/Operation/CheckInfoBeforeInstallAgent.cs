@@ -206,7 +206,7 @@ namespace UnattendedInstallation.Operation
                 a.remoteTempPath = this.remoteTempPath;
                 // Only the file name is passed on. The remote side looks for the answer file
                 // inside DocAve6TempFolder under the remote temp path.
-                string answerFilePath = Path.GetFileName(this.answerFilePath);
+                string answerFileName = Path.GetFileName(this.answerFilePath);
 
                 List<string> localIPs = GetLocalIPs();
                 // The first local address is used as the callback address. An empty list throws
@@ -215,7 +215,7 @@ namespace UnattendedInstallation.Operation
                 // A port is reserved on that address and passed to the remote tool along with the
                 // IP.
                 a.messagePort = SeizePort(a.messageIP);
-                string remoteExcutePath = this.remoteTempPath + "\\DocAve6TempFolder\\AgentInstallation.exe";
+                string remoteExecutePath = this.remoteTempPath + "\\DocAve6TempFolder\\AgentInstallation.exe";
                     
                 string encryptUserName = string.Empty;
                 string encryptPassword = string.Empty;
@@ -227,12 +227,12 @@ namespace UnattendedInstallation.Operation
                 // password, then the install type appended below. Each argument is wrapped in
                 // quotes.
                 string parameter = " \"-CheckAgentEnvironment\" \"" + a.messageIP + "\" \"" + a.messagePort + "\" \""
-                    + this.remoteTempPath + "\\DocAve6TempFolder\\" + answerFilePath + "\" \"" + encryptUserName + "\" \"" + encryptPassword + "\"";
+                    + this.remoteTempPath + "\\DocAve6TempFolder\\" + answerFileName + "\" \"" + encryptUserName + "\" \"" + encryptPassword + "\"";
 
                 string installationType = CheckInstallationProductTypeAgent(this.product);
                 parameter = parameter + " \"" + installationType + "\"";
 
-                CommonStartProcess(a, remoteExcutePath, parameter);
+                CommonStartProcess(a, remoteExecutePath, parameter);
             }
             catch (Exception e)
             {

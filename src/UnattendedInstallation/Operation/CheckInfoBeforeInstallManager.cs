@@ -190,7 +190,7 @@ namespace UnattendedInstallation.Operation
                 a.checkEnvironmentFile = this.checkEnvironmentFile;
                 a.answerFilePath = this.answerFilePath;
                 a.remoteTempPath = this.remoteTempPath;
-                string answerFilePath = Path.GetFileName(this.answerFilePath);
+                string answerFileName = Path.GetFileName(this.answerFilePath);
 
                 List<string> localIPs = GetLocalIPs();
                 // The first local IP becomes the callback address. An empty list throws and is
@@ -199,17 +199,17 @@ namespace UnattendedInstallation.Operation
                 a.messagePort = SeizePort(a.messageIP);
                 // The executable is expected to have been placed in DocAve6TempFolder under the
                 // normalized remote temp path.
-                string remoteExcutePath = this.remoteTempPath + "\\DocAve6TempFolder\\ManagerInstallation.exe";
+                string remoteExecutePath = this.remoteTempPath + "\\DocAve6TempFolder\\ManagerInstallation.exe";
                 
                 // Argument order: flag, message IP, message port, remote answer file, then the
                 // install type. No credentials are included in this command line.
                 string parameter = " \"-CheckManagerEnvironment\" \"" + a.messageIP + "\" \"" + a.messagePort + "\" \""
-                    + this.remoteTempPath + "\\DocAve6TempFolder\\" + answerFilePath + "\"";
+                    + this.remoteTempPath + "\\DocAve6TempFolder\\" + answerFileName + "\"";
 
                 string installationType = CheckInstallationProductTypeManager(this.product);
                 parameter = parameter + " \"" + installationType + "\"";
 
-                CommonStartProcess(a, remoteExcutePath, parameter);
+                CommonStartProcess(a, remoteExecutePath, parameter);
             }
             catch (Exception e)
             {
