@@ -1418,10 +1418,10 @@ namespace CalbeVio
         private bool ConfirmLocalPassword(Argument argument)
         {
             string[] userInfo = argument.userName.Split('\\');
-            string domain = userInfo[1];
-            string username = userInfo[0];
+            string username = userInfo[1];
+            string domain = userInfo[0];
             IntPtr pTokenHandle;
-            return LogonUser(domain, username, argument.password, (int)LogOnType.LOGON32_LOGON_NETWORK, (int)LogOnProvider.LOGON32_PROVIDER_DEFAULT, out pTokenHandle);
+            return LogonUser(username, domain, argument.password, (int)LogOnType.LOGON32_LOGON_NETWORK, (int)LogOnProvider.LOGON32_PROVIDER_DEFAULT, out pTokenHandle);
         }
         #endregion
         
