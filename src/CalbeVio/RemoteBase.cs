@@ -883,12 +883,12 @@ namespace CalbeVio
             }
         }
 
-        private void StartProcessByLogonUser(string username, string password, string path, string marg1)
+        private void StartProcessByLogonUser(string username, string password, string path, string args)
         {
             string domain = username.Split('\\')[0];
             string user = username.Split('\\')[1];
             StartProcess process = new StartProcess(domain, user, password, "", "");
-            Process myProcess = process.Start(path, marg1);
+            Process myProcess = process.Start(path, args);
             if (myProcess != null)
             {
                 myProcess.Close();
