@@ -224,8 +224,8 @@ namespace CalbeVio
             FileInfo fi = new FileInfo(filename);
             // The text is added before the file name's extension, so "C:\a\run.log" with "x"
             // becomes "C:\a\run_x.log", and "C:\a.b\run" becomes "C:\a.b\run_x".
-            string filefath = fi.FullName.Substring(0, fi.FullName.Length - fi.Extension.Length);
-            filename = filefath + "_" + addstring + fi.Extension;
+            string pathWithoutExtension = fi.FullName.Substring(0, fi.FullName.Length - fi.Extension.Length);
+            filename = pathWithoutExtension + "_" + addstring + fi.Extension;
             return filename;
         }
 
